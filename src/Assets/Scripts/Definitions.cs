@@ -16,3 +16,12 @@ public enum eLayers
 	eTrigger,
 	eNoPause,
 }
+
+public enum eBlockDirection
+{
+	Up,
+	Down,
+	Left,
+	Right,
+	None,
+}
