@@ -180,7 +180,7 @@ public class Level
 		}
 	}
 
-	private static void Set(object target, string field, object value)
+	public static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 	}

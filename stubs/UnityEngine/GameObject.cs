@@ -159,9 +159,17 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_awoken;
 		[NonSerialized] internal bool m_started;
 
+		// As in Unity, an exception in a message is logged and the frame goes on.
 		internal void Call(string method, params object[] args)
 		{
-			GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, args);
+			try
+			{
+				GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, args);
+			}
+			catch (TargetInvocationException exception)
+			{
+				Console.Error.WriteLine(exception.InnerException);
+			}
 		}
 
 		internal override void DestroyNow()
