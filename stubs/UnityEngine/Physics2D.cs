@@ -50,9 +50,10 @@ namespace UnityEngine
 				move.x = 0;
 			}
 
+			Bounds[] statics = colliders.Where(collider => !collider.isTrigger && collider.attachedRigidbody == null).Select(collider => collider.bounds).ToArray();
 			foreach (Bounds own in colliders.Where(collider => !collider.isTrigger && collider.attachedRigidbody == this).Select(collider => collider.bounds))
 			{
-				foreach (Bounds other in colliders.Where(collider => !collider.isTrigger && collider.attachedRigidbody == null).Select(collider => collider.bounds))
+				foreach (Bounds other in statics)
 				{
 					bool across = own.min.x + move.x < other.max.x && other.min.x < own.max.x + move.x;
 					if (across && own.min.y >= other.max.y - Physics2D.EPSILON && own.min.y + move.y < other.max.y)
