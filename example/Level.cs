@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -91,6 +92,12 @@ public class Level
 	public int GetFrame()
 	{
 		return m_frame;
+	}
+
+	// The names of the block's active corners: its children after the sprite, as the prefab orders them.
+	public static string GetActiveCorners(BodyBlock block)
+	{
+		return string.Join(" ", Enumerable.Range(1, 4).Select(block.transform.GetChild).Where(corner => corner.gameObject.activeSelf).Select(corner => corner.name));
 	}
 
 	// Words: button names held for the line's frames, a number of frames (1 if none), and the player's own moves:

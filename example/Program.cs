@@ -16,8 +16,7 @@ while ((line = Console.ReadLine()) != null)
 	foreach (BodyBlock block in Object.FindObjectsOfType<BodyBlock>())
 	{
 		SpriteRenderer sprite = block.GetComponentInChildren<SpriteRenderer>();
-		string corners = string.Join(" ", Enumerable.Range(1, 4).Select(block.transform.GetChild).Where(corner => corner.gameObject.activeSelf).Select(corner => corner.name));
-		Console.WriteLine($"  block {Show(block.transform.position)} {sprite.sprite.name} {sprite.transform.localRotation.eulerAngles.z} corners [{corners}]{(block.GetSelected() ? " selected" : "")}{(block.IsCarrying() ? " carrying " + block.GetCarryable().GetTypeId() : "")}");
+		Console.WriteLine($"  block {Show(block.transform.position)} {sprite.sprite.name} {sprite.transform.localRotation.eulerAngles.z} corners [{Level.GetActiveCorners(block)}]{(block.GetSelected() ? " selected" : "")}{(block.IsCarrying() ? " carrying " + block.GetCarryable().GetTypeId() : "")}");
 	}
 
 	foreach (Carryable carryable in Object.FindObjectsOfType<Carryable>())

@@ -287,6 +287,6 @@ public class LevelTests
 		SpriteRenderer renderer = block.GetComponentInChildren<SpriteRenderer>();
 		Assert.Equal(sprite, renderer.sprite.name);
 		Assert.Equal(rotation, renderer.transform.localRotation.eulerAngles.z);
-		Assert.Equal(corners, string.Join(" ", Enumerable.Range(1, 4).Select(block.transform.GetChild).Where(corner => corner.gameObject.activeSelf).Select(corner => corner.name)));
+		Assert.Equal(corners, Level.GetActiveCorners(block));
 	}
 }
