@@ -48,14 +48,14 @@ public class BodyBlock : MonoBehaviour
 
 	public void StartCarrying(Carryable carryable)
 	{
-		if (m_siblings[0] != null)
+		if (m_siblings[(int) eBlockDirection.Up] != null)
 		{
-			if (m_siblings[0].IsCarrying())
+			if (m_siblings[(int) eBlockDirection.Up].IsCarrying())
 			{
 				return;
 			}
 			
-			m_siblings[0].StartCarrying(carryable);
+			m_siblings[(int) eBlockDirection.Up].StartCarrying(carryable);
 		}
 		else
 		{
