@@ -240,7 +240,7 @@ public class BodyBlockManager : MonoBehaviour
 								
 				if (!boxHit && !carryableBlockedExpand)
 				{
-					BodyBlock newBlock = Instantiate(m_blockPrefab, newBlockPos, Quaternion.identity) as BodyBlock;
+					BodyBlock newBlock = Instantiate(m_blockPrefab, newBlockPos, Quaternion.identity);
 					newBlock.transform.SetParent(m_selectedBlock.transform);
 					m_selectedBlock.SetNextSibling(direction, newBlock);
 					newBlock.SetPrevSibling(DIRECTION_OPPOSITE[(int) direction], m_selectedBlock);
