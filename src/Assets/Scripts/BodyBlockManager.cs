@@ -142,11 +142,11 @@ public class BodyBlockManager : MonoBehaviour
 						
 						if (secondBlock.GetSiblingCount() > 1)
 						{
-							BodyBlock newRight = secondBlock.m_siblings[(int) secondBlock.GetNextSibling()];
-							m_rootBlock.SetNextSibling(secondBlock.GetNextSibling(), newRight);
-							newRight.m_siblings[(int) DIRECTION_OPPOSITE[(int) secondBlock.GetNextSibling()]] = m_rootBlock;
-							newRight.transform.position -= offset;
-							newRight.transform.SetParent(m_rootBlock.transform);
+							BodyBlock thirdBlock = secondBlock.m_siblings[(int) secondBlock.GetNextSibling()];
+							m_rootBlock.SetNextSibling(secondBlock.GetNextSibling(), thirdBlock);
+							thirdBlock.m_siblings[(int) DIRECTION_OPPOSITE[(int) secondBlock.GetNextSibling()]] = m_rootBlock;
+							thirdBlock.transform.position -= offset;
+							thirdBlock.transform.SetParent(m_rootBlock.transform);
 						}
 						else
 						{
