@@ -293,10 +293,6 @@ public class BodyBlock : MonoBehaviour
 				break;
 		}
 
-		m_cornerBottomLeft.SetActive(right);
-		m_cornerBottomLeft.SetActive(right);
-		m_cornerBottomLeft.SetActive(right);
-		m_cornerBottomLeft.SetActive(right);
 		m_cornerTopLeft.SetActive(top);
 		m_cornerTopRight.SetActive(bottom);
 		m_cornerBottomLeft.SetActive(right);
