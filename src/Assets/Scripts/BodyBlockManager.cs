@@ -159,7 +159,6 @@ public class BodyBlockManager : MonoBehaviour
 						secondBlock.Remove();
 	
 						UpdateSprites();
-						UpdateSprites();
 					}
 				}
 			}
